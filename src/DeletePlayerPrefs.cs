@@ -1,0 +1,13 @@
+using UnityEngine;
+
+public class DeletePlayerPrefs : MonoBehaviour 
+{
+	void Start () 
+	{
+		PlayerPrefs.DeleteAll ();
+	}
+
+	void Update () 
+	{
+	}
+}
