@@ -57,7 +57,7 @@ public class Player : MonoBehaviour {
         fromParticles.Stop();
         toParticles.Stop();
 
-        ZPlayerPrefs.Initialize(SystemInfo.deviceUniqueIdentifier, "YOUR_ZPLAYERPREFS_PASSWORD");
+        ZPlayerPrefs.Initialize(SystemInfo.deviceUniqueIdentifier, "ZPLAYERPREFS_SALT_PLACEHOLDER");
         level = ZPlayerPrefs.GetInt("Current Level", 0);
 
         teleporterFilter.layerMask = LayerMask.GetMask("teleporter","player");
@@ -224,10 +224,9 @@ public class Player : MonoBehaviour {
             SceneManager.LoadScene(NextScene);
         }
 
-        if (CommandPosition > commandBuffer.Count)
+        if (CommandPosition >= commandBuffer.Count)
         {
             ExeCommand = false;
-            ActionCompleted = true;
         }
         else
         {

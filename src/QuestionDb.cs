@@ -22,7 +22,7 @@ public class QuestionDb : MonoBehaviour
     void Start()
     {
         
-        ZPlayerPrefs.Initialize(SystemInfo.deviceUniqueIdentifier,"YOUR_ZPLAYERPREFS_PASSWORD");
+        ZPlayerPrefs.Initialize(SystemInfo.deviceUniqueIdentifier,"ZPLAYERPREFS_SALT_PLACEHOLDER");
 
         // This object stays around between scenes!
         DontDestroyOnLoad(gameObject);

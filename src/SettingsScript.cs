@@ -9,7 +9,7 @@ public class SettingsScript : MonoBehaviour
     // Use this for initialization
     void Start()
     {
-        ZPlayerPrefs.Initialize(SystemInfo.deviceUniqueIdentifier, "YOUR_ZPLAYERPREFS_PASSWORD");
+        ZPlayerPrefs.Initialize(SystemInfo.deviceUniqueIdentifier, "ZPLAYERPREFS_SALT_PLACEHOLDER");
         SolvedByEnabled = ZPlayerPrefs.GetInt("SolvedByEnabled", 1);
     }
 
