@@ -44,6 +44,10 @@ public class QuestionDb : MonoBehaviour
     // Loads a line and adds it as new level, or to current level.
     private void LoadItem(int line_index, List<string> line) {
 
+        if (line.TrueForAll(string.IsNullOrEmpty))
+        { // skip blank lines
+            return;
+        }
         if (line[0] == "Level")
         { // load new level
 
@@ -165,6 +169,11 @@ public class QuestionDb : MonoBehaviour
                     _sb.Append(_current);
                     break;
             }
+        }
+        if (_sb.Length > 0 || _row.Count > 0)
+        { // last line without a newline
+            _row.Add(_sb.ToString());
+            LoadItem(_line++, _row);
         }
 
         loadedData = true;

@@ -289,11 +289,12 @@ public class GameTests
 	{
 		ZPlayerPrefs.Initialize(SystemInfo.deviceUniqueIdentifier, Salt);
 		QuestionDb db = new GameObject("QuestionDb").AddComponent<QuestionDb>();
-		db.dataFile = new TextAsset(Encrypt("Before any level,h,1\nLevel\r\n\"a, \"\"b\"\"\",hint,1,,2\r\nc,d,3\n"));
+		db.dataFile = new TextAsset(Encrypt("Before any level,h,1\nLevel\r\n\"a, \"\"b\"\"\",hint,1,,2\r\n\r\n\nc,d,3"));
 		Question first = db.getQuestion(0, 0);
 		Assert.Equal("a, \"b\"", first.question);
 		Assert.Equal(new[] { "1", "2" }, first.answers);
 		Assert.Equal("c", db.getQuestion(0, 1).question);
+		Assert.Equal(new[] { "3" }, db.getQuestion(0, 1).answers);
 	}
 
 	static string Encrypt(string text)
