@@ -84,8 +84,7 @@ public class QuestionDb : MonoBehaviour
     public void LoadData()
     {
 
-        TextAsset binaryAsset = dataFile; 
-        string encryptedText = binaryAsset.text;
+        string encryptedText = dataFile.text;
         string source = ZPlayerPrefs.decryptFileString(encryptedText);
 
         if (loadedData)
@@ -107,7 +106,7 @@ public class QuestionDb : MonoBehaviour
         // Split the answer with questions
         const char Quote = '"';
         const char Comma = ',';
-        const char CR = '\n';
+        const char LF = '\n';
 
         int _pos = 0, _length = source.Length, _line = 0;
         List<string> _row = new List<string>();
@@ -148,7 +147,7 @@ public class QuestionDb : MonoBehaviour
                     }
                     break;
                 case Comma:
-                case CR:
+                case LF:
                 case '\r':
                     if (_inQuote)
                     {
@@ -158,7 +157,7 @@ public class QuestionDb : MonoBehaviour
                     {
                         _row.Add(_sb.ToString());
                         _sb.Length = 0;
-                        if (_current == CR || _pos == _length)
+                        if (_current == LF || _pos == _length)
                         {
                             LoadItem(_line++, _row);
                             _row.Clear();
