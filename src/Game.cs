@@ -69,10 +69,10 @@ public class Game : MonoBehaviour
 
 		fadeOutJitter.StartAt(Time.time);
 
-		int q = level / QuestionsPerLevel;
-		int l = level - (q * QuestionsPerLevel);
+		int difficulty_level = level / QuestionsPerLevel;
+		int question = level - (difficulty_level * QuestionsPerLevel);
 
-		currentQuestion = questionDb.getQuestion(q,l);
+		currentQuestion = questionDb.getQuestion(difficulty_level,question);
 
 		StartCoroutine(MainText.TypeMessage(currentQuestion.question, startWithClear: true, showCursor:false));
 
@@ -196,8 +196,7 @@ public class Game : MonoBehaviour
 
 	int HintCost()
 	{
-		int l = Mathf.Max(0, level);
-		int ten_level = l / 10;
+		int ten_level = Mathf.Max(0, level) / 10;
 
 		return (ten_level * 5) + 5;
 	}
@@ -249,8 +248,7 @@ public class Game : MonoBehaviour
 		ZPlayerPrefs.Save();
 
 		int number_solved;
-		var ss = GetComponent<SolvedByController>().SolvedBy;
-		if (int.TryParse(ss, out number_solved))
+		if (int.TryParse(GetComponent<SolvedByController>().SolvedBy, out number_solved))
 		{
 			GetComponent<SolvedByController>().SolvedBy = (number_solved + 1).ToString();
 			GetComponent<SolvedByController>().enableTextUpdate(false);
