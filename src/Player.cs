@@ -128,13 +128,11 @@ public class Player : MonoBehaviour {
         int distanceInGridsX = Mathf.RoundToInt(distance.x / gridSize);
         int distanceInGridsY = Mathf.RoundToInt(distance.y / gridSize);
 
-        Vector3 newPosition = new Vector3(
+        return new Vector3(
                 (distanceInGridsX * gridSize) + startPos.x,
                 (distanceInGridsY * gridSize) + startPos.y,
                 startPos.z
             );
-        
-        return newPosition;
     }
 
     // Update is called once per frame
